@@ -1,0 +1,31 @@
+using System;
+
+namespace AlreZo
+{
+    /// <summary>
+    /// Appends messages to a log file in a per-second folder under the Log directory, and echoes
+    /// each message to the console.
+    /// </summary>
+    class clsLog
+    {
+        static string LogPath { get { return clsSettings.Instance.Log; } }
+        public static void WriteException(string LogMsg, string FileName = "")
+        {
+            // Every failure is swallowed, so logging can never stop processing.
+            try
+            {
+                // "hh" is a 12-hour clock with no AM/PM, so 09:00 and 21:00 share a folder.
+                string strDate = DateTime.Now.ToString("yyyyMMdd-hhmmss");
+                if (!System.IO.Directory.Exists(LogPath + "\\" + strDate))
+                    System.IO.Directory.CreateDirectory(LogPath + "\\" + strDate);
+
+                string strFilePath = LogPath + "\\" + strDate + "\\" + strDate + ".log";
+                // The file name prefix is written only when a non-blank name is passed.
+                if (FileName.Trim() == "") { System.IO.File.AppendAllText(strFilePath, "\nLog:" + LogMsg); }
+                else { System.IO.File.AppendAllText(strFilePath, "\nFileName:" + FileName + "\nLog:" + LogMsg); }
+                Console.WriteLine("Log:" + LogMsg);
+            }
+            catch { }
+        }
+    }
+}
