@@ -16,10 +16,10 @@ namespace AlreZo
             {
                 // "hh" is a 12-hour clock with no AM/PM, so 09:00 and 21:00 share a folder.
                 string strDate = DateTime.Now.ToString("yyyyMMdd-hhmmss");
-                if (!System.IO.Directory.Exists(LogPath + "\\" + strDate))
-                    System.IO.Directory.CreateDirectory(LogPath + "\\" + strDate);
+                if (!System.IO.Directory.Exists(System.IO.Path.Combine(LogPath, strDate)))
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(LogPath, strDate));
 
-                string strFilePath = LogPath + "\\" + strDate + "\\" + strDate + ".log";
+                string strFilePath = System.IO.Path.Combine(LogPath, strDate, strDate + ".log");
                 // The file name prefix is written only when a non-blank name is passed.
                 if (FileName.Trim() == "") { System.IO.File.AppendAllText(strFilePath, "\nLog:" + LogMsg); }
                 else { System.IO.File.AppendAllText(strFilePath, "\nFileName:" + FileName + "\nLog:" + LogMsg); }

@@ -57,10 +57,10 @@ namespace AlreZo
             {
                 // Each move goes into a folder stamped to the second. A second file with the same
                 // name in the same second makes File.Move throw.
-                strDestination = strDestination + "\\" + DateTime.Now.ToString("yyyyMMdd-hhmmss");
+                strDestination = Path.Combine(strDestination, DateTime.Now.ToString("yyyyMMdd-hhmmss"));
                 if (!Directory.Exists(strDestination)) Directory.CreateDirectory(strDestination);
 
-                File.Move(objFile.FullName, strDestination + "\\" + objFile.Name);
+                File.Move(objFile.FullName, Path.Combine(strDestination, objFile.Name));
             }
             catch (Exception ex)
             {
@@ -80,10 +80,10 @@ namespace AlreZo
                 }
 
                 string strFileNm = DateTime.Now.ToString("yyyyMMdd-hhmmss");
-                string strPath = clsSettings.Instance.Output + "\\" + strFileNm;
+                string strPath = Path.Combine(clsSettings.Instance.Output, strFileNm);
                 if (!Directory.Exists(strPath)) Directory.CreateDirectory(strPath);
 
-                strPath = strPath + "\\" + strFileNm + ".csv";
+                strPath = Path.Combine(strPath, strFileNm + ".csv");
                 // Creates the file empty so that appends start from a known file. The folder is
                 // new per run second, so an existing file here means the same second was reused.
                 if (!File.Exists(strPath)) File.WriteAllText(strPath, "");
