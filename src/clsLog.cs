@@ -14,8 +14,8 @@ namespace AlreZo
             // Every failure is swallowed, so logging can never stop processing.
             try
             {
-                // "hh" is a 12-hour clock with no AM/PM, so 09:00 and 21:00 share a folder.
-                string strDate = DateTime.Now.ToString("yyyyMMdd-hhmmss");
+                // "HH" is the 24-hour clock, so 09:00 and 21:00 get folders of their own.
+                string strDate = DateTime.Now.ToString("yyyyMMdd-HHmmss");
                 if (!System.IO.Directory.Exists(System.IO.Path.Combine(LogPath, strDate)))
                     System.IO.Directory.CreateDirectory(System.IO.Path.Combine(LogPath, strDate));
 

@@ -57,7 +57,7 @@ namespace AlreZo
             {
                 // Each move goes into a folder stamped to the second. A second file with the same
                 // name in the same second makes File.Move throw.
-                strDestination = Path.Combine(strDestination, DateTime.Now.ToString("yyyyMMdd-hhmmss"));
+                strDestination = Path.Combine(strDestination, DateTime.Now.ToString("yyyyMMdd-HHmmss"));
                 if (!Directory.Exists(strDestination)) Directory.CreateDirectory(strDestination);
 
                 File.Move(objFile.FullName, Path.Combine(strDestination, objFile.Name));
@@ -79,7 +79,7 @@ namespace AlreZo
                     return;
                 }
 
-                string strFileNm = DateTime.Now.ToString("yyyyMMdd-hhmmss");
+                string strFileNm = DateTime.Now.ToString("yyyyMMdd-HHmmss");
                 string strPath = Path.Combine(clsSettings.Instance.Output, strFileNm);
                 if (!Directory.Exists(strPath)) Directory.CreateDirectory(strPath);
 
