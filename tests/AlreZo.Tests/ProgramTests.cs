@@ -48,7 +48,7 @@ namespace AlreZo.Tests
 
         protected static string[] Names(string folder)
         {
-            return FilesIn(folder).Select(Path.GetFileName).ToArray();
+            return FilesIn(folder).Select(Path.GetFileName).OrderBy(n => n).ToArray();
         }
 
         protected static string LogText()
