@@ -64,6 +64,9 @@ namespace AlreZo
             }
             catch (Exception ex)
             {
+                // A file that can't be moved stays in Input, so its queued rows are dropped and it
+                // is merged only on the run that moves it.
+                dictFileData.Remove(objFile.Name);
                 throw ex;
             }
         }
@@ -240,9 +243,9 @@ namespace AlreZo
 
                 foreach (DataRow row in dt.Rows)
                 {
-                    // Only fields containing commas are quoted, and embedded quotes are not
-                    // doubled. For example, a,b becomes "a,b". Null cells become empty strings.
-                    string[] fields = row.ItemArray.Select(field => (field.ToString().Contains(",") ? "\"" + field.ToString() + "\"" : field.ToString())).ToArray();
+                    // Fields containing a comma, quote or line break are quoted, with embedded quotes
+                    // doubled. For example, a,"b" becomes "a,""b""". Null cells become empty strings.
+                    string[] fields = row.ItemArray.Select(field => (field.ToString().IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? "\"" + field.ToString().Replace("\"", "\"\"") + "\"" : field.ToString())).ToArray();
                     lstData.Add(String.Join(",", fields));
                 }
 

@@ -121,20 +121,31 @@ namespace AlreZo.Tests
             Assert.Contains("FileName:bad.xlsx\nLog:Either column ('Name') is not available or it's position is not correct", LogText());
             string[] lines = MergedLines();
             Assert.Equal("BatchId,Name,Qty", lines[0]);
-            Assert.Equal(new[] { "C1,Gus,9", "X1,\"Smith, John\",5", "X2,\"Lee, Ann\",7" }, lines.Skip(1).OrderBy(l => l));
+            // Quotes in a cell are doubled, and a line break stays inside its quoted field.
+            Assert.Equal(new[] { "C1,Gus,9", "Line two\",6", "X1,\"Smith, John\",5", "X2,\"Lee, Ann\",7", "X4,\"Ray \"\"Sugar\"\", Jr\",3", "X5,\"Line one" }, lines.Skip(1).OrderBy(l => l));
         }
 
         [Fact]
-        public void UnreadableAndOtherFilesStayInInputAndNothingIsMerged()
+        public void UnreadableOrUnmovableAndOtherFilesStayInInputAndNothingIsMerged()
         {
             Input("empty.csv", "");
+            Input("locked.csv", "BatchId,Name,Qty\nL1,Lou,1\n");
             Input("notes.txt", "BatchId,Name,Qty\n");
+            // A file already standing where locked.csv is moved to keeps it in Input.
+            DateTime now = DateTime.Now;
+            for (int i = 0; i < 10; i++)
+            {
+                string stamp = Path.Combine(AppPath, "Processed_files", now.AddSeconds(i).ToString("yyyyMMdd-HHmmss"));
+                Directory.CreateDirectory(stamp);
+                File.WriteAllText(Path.Combine(stamp, "locked.csv"), "");
+            }
 
             RunProgram();
 
-            Assert.Equal(new[] { "empty.csv", "notes.txt" }, FilesIn("Input"));
+            Assert.Equal(new[] { "empty.csv", "locked.csv", "notes.txt" }, FilesIn("Input"));
             string log = LogText();
             Assert.Contains("FileName:empty.csv\nLog:", log);
+            Assert.Contains("FileName:locked.csv\nLog:", log);
             Assert.DoesNotContain("notes.txt", log);
             Assert.Contains("\nLog:File is not available for merging.", log);
             Assert.Empty(FilesIn("Output"));
