@@ -112,7 +112,7 @@ namespace AlreZo
             try
             {
                 List<string> lstColns = new List<string>();
-                Dictionary<bool?, List<string>> dict = new Dictionary<bool?, List<string>>(); ;
+                Dictionary<bool?, List<string>> dict = new Dictionary<bool?, List<string>>();
                 List<string> lstFileData = new List<string>();
 
                 // Any other extension leaves the list empty. FirstOrDefault then returns null and
@@ -120,7 +120,7 @@ namespace AlreZo
                 if (objFile.Extension.ToUpper() == ".CSV") lstFileData = GetCSVData(objFile);
                 else if (objFile.Extension.ToUpper() == ".XLSX" || objFile.Extension.ToUpper() == ".XLS") lstFileData = GetExcelData(objFile);
 
-                List<string> lstFileColns = new List<string>(); lstFileColns = lstFileData.FirstOrDefault().Split(',').ToList();
+                List<string> lstFileColns = lstFileData.FirstOrDefault().Split(',').ToList();
                 // Checks the counts first, so a count mismatch gives one reason and the columns
                 // are not compared by name.
                 if (lstFileColns.Count < lstTemplateColns.Count)
@@ -173,8 +173,7 @@ namespace AlreZo
             {
                 // Reads every line into memory, including the header. A quoted field with an
                 // embedded comma is not treated specially by the header split.
-                List<string> lstFileColns = File.ReadLines(objFile.FullName).ToList();
-                return lstFileColns;
+                return File.ReadLines(objFile.FullName).ToList();
             }
             catch (Exception ex)
             {
@@ -187,8 +186,7 @@ namespace AlreZo
         {
             try
             {
-                List<string> lstData = ConvertDataTableToCSV(ReadExcel(objFile));
-                return lstData;
+                return ConvertDataTableToCSV(ReadExcel(objFile));
             }
             catch (Exception ex)
             {
