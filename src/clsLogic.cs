@@ -111,7 +111,7 @@ namespace AlreZo
         {
             try
             {
-                List<string> lstColns = new List<string>();
+                List<string> lstReasons = new List<string>();
                 Dictionary<bool?, List<string>> dict = new Dictionary<bool?, List<string>>();
                 List<string> lstFileData = new List<string>();
 
@@ -125,11 +125,11 @@ namespace AlreZo
                 // are not compared by name.
                 if (lstFileColns.Count < lstTemplateColns.Count)
                 {
-                    lstColns.Add("Some columns are not available in file.");
+                    lstReasons.Add("Some columns are not available in file.");
                 }
                 else if (lstFileColns.Count > lstTemplateColns.Count)
                 {
-                    lstColns.Add("Extra columns are available in file.");
+                    lstReasons.Add("Extra columns are available in file.");
                 }
                 else
                 {
@@ -139,17 +139,17 @@ namespace AlreZo
                         // stray space counts as a mismatch.
                         if (lstFileColns[i] != lstTemplateColns[i])
                         {
-                            lstColns.Add("Either column ('" + lstTemplateColns[i] + "') is not available or it's position is not correct");
+                            lstReasons.Add("Either column ('" + lstTemplateColns[i] + "') is not available or it's position is not correct");
                         }
                     }
                 }
 
-                if (lstColns.Count > 0)
+                if (lstReasons.Count > 0)
                 {
-                    dict.Add(false, lstColns);
+                    dict.Add(false, lstReasons);
                 }
 
-                if (lstColns.Count <= 0)
+                if (lstReasons.Count <= 0)
                 {
                     // Drops the header of every accepted file after the first, because the first
                     // file's header becomes the output header.
@@ -157,7 +157,7 @@ namespace AlreZo
                         lstFileData.RemoveAt(0);
 
                     dictFileData.Add(objFile.Name, lstFileData);
-                    dict.Add(true, lstColns);
+                    dict.Add(true, lstReasons);
                 }
 
                 return dict;
